@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Calsavia.ProjectLight.Menu
+{
+
+public abstract class BaseController : MonoBehaviour
+{
+    public abstract void SetCurrentElementHover(int index);
+}
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class RandAnimator : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+
+		GetComponent<Animator>().SetInteger("Blend", Random.Range(0, 4));
+	
+	}
+}

@@ -132,6 +132,7 @@ namespace Calsavia.ProjectLight.Player
 
             GameSaveData saveData = SaveLoad.LOADGAME(Toolbox.Instance.m_CurrentSaveGame);
             saveData.m_SoulsObtained++;
+            SaveLoad.SAVEGAME(saveData, Toolbox.Instance.m_CurrentSaveGame);
 
             StartCoroutine(LerpFloatValue("_EmissionStr", 1f, 0.5f));
             m_Sphere.GetComponent<Renderer>().material.SetFloat("_RotationSpeed", 0f);

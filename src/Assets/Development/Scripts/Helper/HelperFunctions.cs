@@ -268,7 +268,7 @@ namespace Calsavia
         /// <param name="mindist"></param>
         /// <param name="maxdist"></param>
         /// <returns></returns>
-        public static Vector3 CLAMPMAGNITUDE(Vector3 vec, float mindist, float maxdist)
+        public static Vector3 CLAMPMAGNITUDE(this Vector3 vec, float mindist, float maxdist)
         {
             if (vec.sqrMagnitude < mindist * mindist)
             {

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace Calsavia.ProjectLight.Enemy.EntityState {
     [RequireComponent(typeof(BatBeast))]
-    public class BatBeastSearchState : AggressiveEntityState {
+    public class BatBeastSearchState : BaseSearchState {
 
         private List<Pair<float, Vector3>> m_PointsToSearch = new List<Pair<float, Vector3>>();
 

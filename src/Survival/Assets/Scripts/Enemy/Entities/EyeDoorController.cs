@@ -3,7 +3,6 @@ using Calsavia.ProjectLight.Game;
 using System.Collections;
 using System.Collections.Generic;
 using Calsavia.ProjectLight.Event;
-using Calsavia.ProjectLight.Gameplay;
 using Calsavia.ProjectLight.Player;
 
 namespace Calsavia.ProjectLight.Enemy.Entities {

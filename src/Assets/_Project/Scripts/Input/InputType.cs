@@ -1,0 +1,9 @@
+// The kinds of input device.
+namespace Calsavia.Input
+{
+    public enum InputType
+    {
+        KEYBOARD,
+        XINPUT
+    }
+}

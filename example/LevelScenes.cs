@@ -7,7 +7,6 @@ using Calsavia.ProjectLight.Controller;
 using Calsavia.ProjectLight.Game;
 using Calsavia.ProjectLight.Menu;
 using Calsavia.ProjectLight.Player;
-using Calsavia.ProjectLight.Puzzle;
 using Calsavia.ProjectLight.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -118,6 +117,7 @@ public static partial class LevelScenes
         var p = Make("Player", root, typeof(PlayerController), typeof(PlayerInputHandler), typeof(PlayerSoulsController),
             typeof(PlayerHuskController), typeof(PlayerThrowableController), typeof(RagdollController));
         p.tag = "Player";
+        p.transform.position = new Vector3(0f, 0f, -50f);
         p.GetComponent<CapsuleCollider>().center = Vector3.up;
         var body = Make("Body", p.transform, typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
         foreach (var bone in new[] { "Ragdoll_Hips", "Ragdoll_Head" })

@@ -21,7 +21,7 @@ using static SceneKit;
 
 public static partial class LevelScenes
 {
-    // A PuzzleManager whose trigger covers the floor from z0 to z1; everything of the area goes below it.
+    // A PuzzleManager whose trigger covers the level from z0 to z1; everything of the area goes below it.
     static Transform Area(string name, float z0, float z1)
     {
         var pm = Make(name, null, typeof(PuzzleManager));
@@ -29,8 +29,13 @@ public static partial class LevelScenes
         area.isTrigger = true;
         area.center = new Vector3(0f, 5f, (z0 + z1) / 2f);
         area.size = new Vector3(60f, 12f, z1 - z0);
-        Box("Floor", pm.transform, 0f, -0.5f, (z0 + z1) / 2f, 60f, 1f, z1 - z0 + 1f, false);
         return pm.transform;
+    }
+
+    // A floor box between x0..x1 and z0..z1 whose top is at y.
+    static void Floor(Transform pm, float x0, float x1, float z0, float z1, float y = 0f)
+    {
+        Box("Floor", pm, (x0 + x1) / 2f, y - 0.5f, (z0 + z1) / 2f, x1 - x0, 1f, z1 - z0, false);
     }
 
     static void AddCheckpoint(Transform pm, int id, float z)
@@ -45,9 +50,9 @@ public static partial class LevelScenes
         return With(Box(name, pm, 0f, 1.5f, z, 60f, 3f, 1f, true, typeof(T)).GetComponent<T>(), fieldsAndValues);
     }
 
-    static Pressureplate Plate(Transform pm, string name, float x, float z, TriggerType type)
+    static Pressureplate Plate(Transform pm, string name, float x, float z, TriggerType type, float y = 0f)
     {
-        return With(Box(name, pm, x, 0.1f, z, 2f, 0.2f, 2f, true, typeof(Pressureplate), typeof(Animator)).GetComponent<Pressureplate>(), "m_Type", type);
+        return With(Box(name, pm, x, y + 0.1f, z, 2f, 0.2f, 2f, true, typeof(Pressureplate), typeof(Animator)).GetComponent<Pressureplate>(), "m_Type", type);
     }
 
     static T Listen<T>(GameObject go, TriggerCombination combination, params Trigger[] triggers) where T : TriggerListener
@@ -75,7 +80,7 @@ public static partial class LevelScenes
     }
 
     // An entity on a kinematic body with an agent and a model child (animator and its event receivers).
-    static GameObject Creature(Transform pm, string name, float x, float z, Type[] parts, float stopping, params Type[] model)
+    static GameObject Creature(Transform pm, string name, float x, float z, Type[] parts, params Type[] model)
     {
         var go = At(name, pm, x, 0f, z, parts.Concat(new[] { typeof(NavMeshAgent), typeof(CapsuleCollider) }).ToArray());
         go.GetComponent<Rigidbody>().isKinematic = true;
@@ -83,14 +88,14 @@ public static partial class LevelScenes
         cap.center = new Vector3(0f, 0.9f, 0f);
         cap.height = 1.8f;
         cap.radius = 0.4f;
-        go.GetComponent<NavMeshAgent>().stoppingDistance = stopping;
+        go.GetComponent<NavMeshAgent>().stoppingDistance = 1f;
         Make("Model", go.transform, new[] { typeof(Animator) }.Concat(model).ToArray()).GetComponent<Animator>().AddEvent("movementSpeed", "Step", 0.8f);
         return go;
     }
 
     static T MakeHusk<T>(Transform pm, string name, float x, float z) where T : Husk
     {
-        var go = Creature(pm, name, x, z, new[] { typeof(T), typeof(HuskRoamState), typeof(PossessedHuskState) }, 1f,
+        var go = Creature(pm, name, x, z, new[] { typeof(T), typeof(HuskRoamState), typeof(PossessedHuskState) },
             typeof(HuskAnimatorController), typeof(HuskAnimatorEvents));
         go.tag = "Husk";
         At("Spine_03_joint", go.transform.Find("Model"), 0f, 1.3f, 0f);
@@ -103,7 +108,7 @@ public static partial class LevelScenes
     // A beast that hears (and with a VisualTargetDetector sees) within range; its states enter by alertness.
     static GameObject Beast<T>(Transform pm, string name, float x, float z, float range, Type events, params Type[] parts) where T : AggressiveEntity
     {
-        var go = Creature(pm, name, x, z, new[] { typeof(T), typeof(HearingTargetDetector) }.Concat(parts).ToArray(), 1f, typeof(BeastAnimatorController), events);
+        var go = Creature(pm, name, x, z, new[] { typeof(T), typeof(HearingTargetDetector) }.Concat(parts).ToArray(), typeof(BeastAnimatorController), events);
         With(go.GetComponent<T>(), "m_MaxPounceDistance", 4f, "m_JawAttachPoint", At("Jaw", go.transform, 0f, 1.2f, 0.8f).transform,
             "m_AlertnessDecline", 0.05f, "m_AggressionDecline", 0.05f, "m_AggressionIncrease", 0.5f, "m_MovementSpeeds", new[]
             {
@@ -126,7 +131,11 @@ public static partial class LevelScenes
     static void BuildPuzzles()
     {
         var pm = Area("PuzzleManager_Puzzles", -10f, 81f);
-        Set(pm.GetComponent<PuzzleManager>(), "m_IsCurrent", true);
+        Floor(pm, -30f, 30f, -10.5f, 18.5f);
+        Floor(pm, -30f, 2f, 18.5f, 20.5f);
+        Floor(pm, 2f, 4f, 18.5f, 20.5f, -1.5f);
+        Floor(pm, 4f, 30f, 18.5f, 20.5f);
+        Floor(pm, -30f, 30f, 20.5f, 81.5f);
         AddCheckpoint(pm, 0, 0f);
 
         // Souls, husks and their tutorials
@@ -145,7 +154,7 @@ public static partial class LevelScenes
 
         // Pressure plates, a block and each kind of trigger listener
         var plateA = Plate(pm, "PlateA", -3f, 20f, TriggerType.HOLD);
-        var plateB = Plate(pm, "PlateB", 3f, 20f, TriggerType.HOLD);
+        var plateB = Plate(pm, "PlateB", 3f, 19.5f, TriggerType.HOLD, -1.5f);
         var plateC = Plate(pm, "PlateC", 0f, 23f, TriggerType.PRESS);
         var block = Box("Block", pm, 3f, 0.75f, 16f, 1.5f, 1.5f, 1.5f, false, typeof(MovableBlockController), typeof(Animator));
         block.tag = "Block";
@@ -185,11 +194,11 @@ public static partial class LevelScenes
         // Second checkpoint, a wall to strafe, the camera triggers and sequence, husk release and streaming
         AddCheckpoint(pm, 1, 50f);
         Box("Wall", pm, -5f, 1.5f, 56f, 1f, 3f, 8f, false, typeof(MeshRenderer));
-        Across<CameraOffsetTrigger>(pm, "CameraOffset", 62f, "m_NewOffset", new Vector3(0f, 9f, -7f));
-        Across<CameraAreaTrigger>(pm, "CameraArea", 65f, "m_EntryInformation", With(new OffsetInformation(), "m_NewOffset", new Vector3(0f, 16f, -6f)),
-            "m_ExitInformation", With(new OffsetInformation(), "m_NewOffset", new Vector3(0f, 12f, -10f)));
+        Across<CameraOffsetTrigger>(pm, "CameraOffset", 58f, "m_NewOffset", new Vector3(0f, 9f, -7f));
+        Across<CameraAreaTrigger>(pm, "CameraArea", 64f, "m_EntryInformation", With(new OffsetInformation(), "m_NewOffset", new Vector3(0f, 16f, -6f)),
+            "m_ExitInformation", With(new OffsetInformation(), "m_NewOffset", new Vector3(0f, 12f, -10f))).GetComponent<BoxCollider>().size = new Vector3(60f, 3f, 6f);
         var sequence = Across<CameraSequenceTrigger>(pm, "CameraSequence", 69f);
-        Set(sequence, "m_Sequencepoints", new[] { At("SequencePoint1", sequence.transform, 0f, 5.5f, -3f).transform, At("SequencePoint2", sequence.transform, 0f, 5.5f, 3f).transform });
+        Set(sequence, "m_Sequencepoints", new[] { At("SequencePoint1", sequence.transform, 0f, 6.5f, -9f).transform, At("SequencePoint2", sequence.transform, 0f, 6.5f, -3f).transform });
         Set(Box("CameraSequenceEnd", sequence.transform, 0f, 0f, 6f, 60f, 3f, 1f, true, typeof(CameraSequenceEnd)).GetComponent<CameraSequenceEnd>(), "m_EndOffset", new Vector3(0f, 12f, -10f));
         Across<HuskReleaseTrigger>(pm, "HuskRelease", 77f, "m_ReleaseAll", true);
         Across<LoadSceneTrigger>(pm, "LoadEyeDoor", 79f, "m_ScenesToLoad", new[] { SceneNames[2] });
@@ -198,6 +207,7 @@ public static partial class LevelScenes
     static void BuildEyeDoor()
     {
         var pm = Area("PuzzleManager_EyeDoor", 81f, 120f);
+        Floor(pm, -30f, 30f, 80.5f, 120.5f);
         AddCheckpoint(pm, 2, 84f);
         Across<LoadSceneTrigger>(pm, "UnloadPuzzles", 88f, "m_ScenesToUnload", new[] { SceneNames[1] });
         Across<CameraOverrideTrigger>(pm, "CameraOverride", 95f, "m_Position", new Vector3(0f, 9f, -9f), "m_LookAt", new Vector3(0f, 2f, 12f));
@@ -210,9 +220,10 @@ public static partial class LevelScenes
         // The eye door's podium: an orb per soul, a sphere above; it rises with three souls
         var stand = At("EyeDoorPodium", pm, 0f, 0f, 100f).transform;
         At("Sphere", stand, 0f, 2.5f, 0f, typeof(MeshRenderer));
-        var podium = Box("Podium", stand, 0f, 0.75f, 0f, 1.2f, 1.5f, 1.2f, false, typeof(EyeDoorPodium)).GetComponent<EyeDoorPodium>();
-        With(podium, "m_SoulLaserPrefab", s_Laser, "m_SoulLaserHitPrefab", s_LaserHit, "m_MoveToPosition", new Vector3(0f, 0.5f, 0f),
-            "m_Renderers", Enumerable.Range(0, 3).Select(i => At("Orb" + i, podium.transform, i - 1f, 0.8f, 0f, typeof(MeshRenderer)).GetComponent<Renderer>()).ToArray());
+        var podium = Box("Podium", stand, 0f, 0f, 0f, 1.2f, 0.8f, 1.2f, false, typeof(EyeDoorPodium)).GetComponent<EyeDoorPodium>();
+        podium.GetComponent<BoxCollider>().center = new Vector3(0f, 0.4f, 0f);
+        With(podium, "m_SoulLaserPrefab", s_Laser, "m_SoulLaserHitPrefab", s_LaserHit, "m_MoveToPosition", new Vector3(0f, 0.9f, 0f),
+            "m_Renderers", Enumerable.Range(0, 3).Select(i => At("Orb" + i, podium.transform, (i - 1f) * 0.4f, 0.8f, 0f, typeof(MeshRenderer)).GetComponent<Renderer>()).ToArray());
         var third = Podium(pm, "SoulPodium3", 4f, 92f, 3);
         ((UnityEvent)Get(third, "m_ActivateEvents")).AddListener(() => podium.LightOrb(2));
 

@@ -19,7 +19,6 @@ public static partial class LevelScenes
     public static readonly string[] SceneNames = { "Level", "Level_Puzzles", "Level_EyeDoor" };
 
     static readonly LayerMask All = -1;
-    static Transform s_Prefabs;
     static GameObject s_Soul, s_TakeSoul, s_Laser, s_LaserHit;
 
     public static void Build(string sceneName)
@@ -64,15 +63,9 @@ public static partial class LevelScenes
         return go;
     }
 
-    // A prefab: an active template under an inactive holder, so that its clones come out active.
-    static GameObject Template(string name, params Type[] components)
-    {
-        return Make(name, s_Prefabs, components);
-    }
-
     static GameObject Fx(string name)
     {
-        return Template(name, typeof(ParticleSystem), typeof(ParticleSystemRenderer));
+        return Prefab(name, typeof(ParticleSystem), typeof(ParticleSystemRenderer));
     }
 
     static T Ui<T>(Transform group, string name, UnityAction action = null) where T : BaseUIHover
@@ -100,16 +93,15 @@ public static partial class LevelScenes
 
     static void BuildBase()
     {
-        s_Prefabs = Prefab(Make("Prefabs")).transform;
-        s_Soul = Template("Soul", typeof(SoulController), typeof(MeshRenderer));
+        s_Soul = Prefab("Soul", typeof(SoulController), typeof(MeshRenderer));
         s_Soul.GetComponent<Rigidbody>().useGravity = false;
         s_TakeSoul = Fx("TakeSoulEffect");
-        s_Laser = Template("SoulLaser", typeof(MeshRenderer));
+        s_Laser = Prefab("SoulLaser", typeof(MeshRenderer));
         Make("Beam", s_Laser.transform, typeof(MeshRenderer));
         s_LaserHit = Fx("SoulLaserHit");
-        var line = Template("TrajectoryLine", typeof(LineRenderer));
+        var line = Prefab("TrajectoryLine", typeof(LineRenderer));
         line.transform.localPosition = new Vector3(0f, 1.5f, 0.5f);
-        var rock = Template("Rock", typeof(ThrowableRock), typeof(SphereCollider));
+        var rock = Prefab("Rock", typeof(ThrowableRock), typeof(SphereCollider));
         rock.GetComponent<SphereCollider>().radius = 0.15f;
         rock.GetComponent<SphereCollider>().enabled = false;
 

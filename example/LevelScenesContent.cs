@@ -109,6 +109,7 @@ public static partial class LevelScenes
     static GameObject Beast<T>(Transform pm, string name, float x, float z, float range, Type events, params Type[] parts) where T : AggressiveEntity
     {
         var go = Creature(pm, name, x, z, new[] { typeof(T), typeof(HearingTargetDetector) }.Concat(parts).ToArray(), typeof(BeastAnimatorController), events);
+        go.GetComponent<CapsuleCollider>().radius = 0.6f; // its pounce stops at the agent's stopping distance (1 m), touching the player
         With(go.GetComponent<T>(), "m_MaxPounceDistance", 4f, "m_JawAttachPoint", At("Jaw", go.transform, 0f, 1.2f, 0.8f).transform,
             "m_AlertnessDecline", 0.05f, "m_AggressionDecline", 0.05f, "m_AggressionIncrease", 0.5f, "m_MovementSpeeds", new[]
             {
@@ -166,7 +167,7 @@ public static partial class LevelScenes
         var lighter = Listen<CustomEventTriggerListener>(At("BrazierLighter", pm, 6f, 0f, 23f), TriggerCombination.ANY, plateC);
         lighter.RegisterForTrigger(At("Brazier", lighter.transform, 0f, 0f, 0f, typeof(BraizerSoundStarter)).SetActive);
         Set(lighter, "m_IsActive", false);
-        Set(Listen<UglyHackGlowPPTListener>(At("GlowRune", pm, 0f, 3.5f, 25.5f, typeof(MeshRenderer)), TriggerCombination.SOME, plateA, plateB, plateC), "m_TriggersRequired", 2);
+        With(Listen<UglyHackGlowPPTListener>(At("GlowRune", pm, 0f, 3.5f, 25.5f, typeof(MeshRenderer)), TriggerCombination.SOME, plateA, plateB, plateC), "m_TriggersRequired", 2, "m_IsActive", false);
         var gate = Box("Gate", pm, 0f, 1.5f, 26f, 60f, 3f, 1f, false, typeof(MeshRenderer));
         With(Listen<DoorClass>(gate, TriggerCombination.ALL, plateA, plateB), "m_StayTriggered", true,
             "m_CollidersToDisable", new Collider[] { gate.GetComponent<BoxCollider>() }, "m_RenderersToDisable", new Renderer[] { gate.GetComponent<MeshRenderer>() });

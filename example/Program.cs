@@ -93,6 +93,12 @@ public static class Host
                         go.name, p.x, p.y, p.z, f.x, f.y, f.z, go.activeInHierarchy));
                 }
                 break;
+            case "hold":
+            case "release":
+                // Keys kept down across commands (hold E, then S to pull a block), until released.
+                Array.ForEach(w.Skip(1).Take(w.Length - (counted ? 2 : 1)).Select(Enum.Parse<KeyCode>).ToArray(), k => Input.SetKey(k, w[0] == "hold"));
+                Frames(n);
+                break;
             case "mouse": Input.SetMousePosition(new Vector3(F(w[1]), F(w[2]), 0f)); break;
             case "stick": Pads.LeftStick[int.Parse(w[1])] = new Vector2(F(w[2]), F(w[3])); break;
             case "pad":

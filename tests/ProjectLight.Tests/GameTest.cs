@@ -26,6 +26,20 @@ namespace ProjectLight.Tests
             Directory.Delete(Folder, true);
         }
 
+        // A new game from the menu into the level (slot 0), until the player stands at checkpoint 0; returns the player.
+        protected static GameObject NewGame()
+        {
+            Host.Start();
+            Keys("wait 100", "Return", "wait 60", "Return", "wait 200");
+            return Toolbox.Instance.m_Player;
+        }
+
+        // Host commands, one per line as typed at the console host.
+        protected static void Keys(params string[] lines)
+        {
+            Array.ForEach(lines, l => Host.Run(l));
+        }
+
         protected static void Frames(int count)
         {
             for (int i = 0; i < count; i++)

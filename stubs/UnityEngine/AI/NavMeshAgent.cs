@@ -53,7 +53,8 @@ namespace UnityEngine.AI
             }
             Vector3 pos = transform.position, to = m_Destination - pos;
             to.y = 0f;
-            float left = to.magnitude - stoppingDistance;
+            // It settles a little inside stoppingDistance, as braking leaves a real agent.
+            float left = to.magnitude - stoppingDistance * 0.8f;
             if (!m_HasPath || isStopped || left <= 1e-4f)
             {
                 velocity = Vector3.zero;

@@ -228,7 +228,7 @@ namespace UnityEngine
             Contacts(all);
         }
 
-        // Moves a body out of the solid colliders its own solid colliders overlap, stopping it along that axis.
+        // Moves a body out of the solid colliders its own solid colliders overlap, stopping it along that axis (not along a frozen one).
         private static void PushOut(Rigidbody body, List<Entry> all)
         {
             List<Entry> mine = all.Where(e => e.rb == body).ToList();
@@ -242,12 +242,12 @@ namespace UnityEngine
                     }
                     float depth;
                     Vector3 n;
-                    Least(own.b, other.b, out depth, out n);
-                    if (depth <= 0f)
+                    int axis = Least(own.b, other.b, out depth, out n);
+                    if (depth <= 0f || !body.Frees(axis))
                     {
                         continue;
                     }
-                    bool shared = other.rb != null && !other.rb.isKinematic;
+                    bool shared = other.rb != null && !other.rb.isKinematic && other.rb.Frees(axis);
                     body.position += n * (shared ? depth * 0.5f : depth);
                     Vector3 v = body.velocity;
                     if (Vector3.Dot(v, n) < 0f)

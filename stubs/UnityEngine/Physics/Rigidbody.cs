@@ -84,6 +84,12 @@ namespace UnityEngine
             }
         }
 
+        // Whether the position may move along axis 0, 1, 2 (x, y, z).
+        internal bool Frees(int axis)
+        {
+            return (constraints & (RigidbodyConstraints)(2 << axis)) == 0;
+        }
+
         private static float Free(RigidbodyConstraints c, RigidbodyConstraints axis)
         {
             return (c & axis) != 0 ? 0f : 1f;

@@ -54,7 +54,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState
             for(int i=0;i < TargetDetectorCount; ++i)
             {
                 BaseTargetDetector td = GetTargetDetector(i);
-                if (td.FramesSinceLastUpdate == 0 && td.HasClearPath)
+                if (td.FramesSinceLastUpdate <= 1 && td.HasClearPath)
                 {
                     SetTarget(td.LastPerceivedPosition);
                     break;

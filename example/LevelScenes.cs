@@ -95,6 +95,8 @@ public static partial class LevelScenes
     {
         s_Soul = Prefab("Soul", typeof(SoulController), typeof(MeshRenderer));
         s_Soul.GetComponent<Rigidbody>().useGravity = false;
+        s_Soul.GetComponent<Rigidbody>().drag = 6f;
+        With(s_Soul.GetComponent<SoulController>(), "m_Acceleration", 60f, "m_MaxDistance", 2f);
         s_TakeSoul = Fx("TakeSoulEffect");
         s_Laser = Prefab("SoulLaser", typeof(MeshRenderer));
         Make("Beam", s_Laser.transform, typeof(MeshRenderer));

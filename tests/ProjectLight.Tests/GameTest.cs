@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Calsavia.Audio;
 using UnityEngine;
 using Xunit;
 
@@ -29,9 +31,18 @@ namespace ProjectLight.Tests
         // A new game from the menu into the level (slot 0), until the player stands at checkpoint 0; returns the player.
         protected static GameObject NewGame()
         {
-            Host.Start();
+            NewRun();
             Keys("wait 100", "Return", "wait 60", "Return", "wait 200");
             return Toolbox.Instance.m_Player;
+        }
+
+        // Host.Start for a new run of the game: drops the state and sounds an earlier run kept across scenes.
+        protected static void NewRun()
+        {
+            typeof(AudioManager).GetField("IS_APPLICATION_QUITTING", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            UnityEngine.Object.DestroyImmediate(Toolbox.Instance.gameObject);
+            UnityEngine.Object.DestroyImmediate(AudioManager.Instance.gameObject);
+            Host.Start();
         }
 
         // Host commands, one per line as typed at the console host.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Calsavia.Audio;
 using Calsavia.ProjectLight;
 using Calsavia.ProjectLight.Serializable;
@@ -19,15 +18,6 @@ namespace ProjectLight.Tests
     public class MenuTests : GameTest
     {
         const string MenuMusic = "event:/Music/MainMenu";
-
-        // A new run of the game: the game state and sounds the last one kept across scenes are gone (the input devices stay).
-        internal static void StartRun()
-        {
-            typeof(AudioManager).GetField("IS_APPLICATION_QUITTING", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            UnityEngine.Object.DestroyImmediate(Toolbox.Instance.gameObject);
-            UnityEngine.Object.DestroyImmediate(AudioManager.Instance.gameObject);
-            Host.Start();
-        }
 
         internal static T Ui<T>(string name) where T : Component
         {
@@ -75,7 +65,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void StartShowsTheMainGroupWithWhatCanBeUsed()
         {
-            StartRun();
+            NewRun();
             Keys("wait 130");
 
             Assert.Equal(new[] { true, false, false, false, false, false },
@@ -91,7 +81,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void KeysAndPointerMoveOverEnabledButtonsAndPress()
         {
-            StartRun();
+            NewRun();
             Keys("wait 100", "W");
             Assert.True(Ui<Button>("Feedback").GetSelected());
             Keys("S 30");
@@ -113,7 +103,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void NewGameInAnEmptySlotStartsTheLevel()
         {
-            StartRun();
+            NewRun();
             Keys("wait 100", "Return", "wait 30", "S", "Return", "wait 200");
 
             Assert.True(SaveLoad.SAVEEXISTS(1));
@@ -126,7 +116,7 @@ namespace ProjectLight.Tests
         public void UsedSlotAsksBeforeItIsOverwritten()
         {
             SaveLoad.SAVEGAME(new GameSaveData { m_CurrentCheckpoint = 2, m_HighestCheckpoint = 2 }, 0);
-            StartRun();
+            NewRun();
             Keys("wait 100", "Return", "wait 30");
             Assert.Equal("UsedSlotHover", Ui<Image>("NewGameSlot0").sprite.name);
 
@@ -145,7 +135,7 @@ namespace ProjectLight.Tests
         {
             SaveLoad.SAVEGAME(new GameSaveData { m_CurrentCheckpoint = 1, m_HighestCheckpoint = 1 }, 2);
             SaveLoad.SAVESETTINGS(new SettingsSaveData { m_CurrentSaveFile = 2 });
-            StartRun();
+            NewRun();
             Keys("wait 100", "Return", "wait 200");
 
             Assert.Equal((2, 1), (Toolbox.Instance.m_CurrentSaveGame, Toolbox.Instance.m_CurrentCheckpoint));
@@ -156,7 +146,7 @@ namespace ProjectLight.Tests
         public void LoadGameOffersOnlySavedSlots()
         {
             SaveLoad.SAVEGAME(new GameSaveData(), 1);
-            StartRun();
+            NewRun();
             Keys("wait 100", "S", "Return", "wait 30");
             Assert.Equal(new[] { false, true, false }, new[] { 0, 1, 2 }.Select(i => Ui<Button>("LoadGameSlot" + i).GetEnabled()));
             Assert.True(Ui<Button>("LoadGameSlot1").GetSelected());
@@ -178,7 +168,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void OptionsApplyAtOnceAreSavedAndComeBackOnTheNextRun()
         {
-            StartRun();
+            NewRun();
             int quality = QualitySettings.names.Length - 2;
             Keys("wait 100", "S", "Return", "wait 30", "A", "A", "S", "A");
             Volumes(0.8f, 0.9f);
@@ -193,7 +183,7 @@ namespace ProjectLight.Tests
             Assert.Equal(0.9f, saved.m_MusicVolume, 3);
 
             Screen.SetResolution(1920, 1080, true);
-            StartRun();
+            NewRun();
             Keys("wait 5");
             Volumes(0.8f, 0.9f);
             Assert.Equal((Screen.resolutions[0].width, quality, false), (Screen.width, QualitySettings.GetQualityLevel(), Screen.fullScreen));
@@ -203,7 +193,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void CreditsAndBack()
         {
-            StartRun();
+            NewRun();
             Keys("wait 100", "point Credits", "Mouse0", "wait 30");
             Assert.Equal("Credits", Scene());
             Keys("Escape", "wait 5");
@@ -213,7 +203,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void ExitQuitsAndLinksOpen()
         {
-            StartRun();
+            NewRun();
             string log = Log("wait 100", "point Newsletter", "Mouse0", "wait 30", "point Feedback", "Mouse0", "wait 30");
             Assert.Contains("Opened URL: https://newsletter.example/signup", log);
             Assert.Contains("Opened URL: https://feedback.example/form", log);
@@ -226,7 +216,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void FinishScreenLinksAndReturnsToTheMenu()
         {
-            StartRun();
+            NewRun();
             SceneManager.LoadScene("PrototypeFinish");
             string log = Log("wait 60", "Return", "wait 30", "S", "Return", "wait 30");
             Assert.NotNull(AudioManager.Instance.GetMusic(MenuMusic));

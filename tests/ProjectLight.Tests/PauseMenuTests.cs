@@ -16,7 +16,7 @@ namespace ProjectLight.Tests
         [Fact]
         public void PauseStopsTimeSavesOptionsResumesAndQuits()
         {
-            StartRun();
+            NewRun();
             Keys("wait 100", "Return", "wait 60", "Return", "wait 200", "Escape", "mouse 5 5", "S", "W");
             Assert.Equal((0f, true, true, GameState.PAUSED),
                 (Time.timeScale, Host.Find("PausePanel").activeSelf, Cursor.visible, Toolbox.Instance.m_CurrentGameState));
@@ -39,7 +39,7 @@ namespace ProjectLight.Tests
         {
             SaveLoad.SAVEGAME(new GameSaveData { m_CurrentCheckpoint = 1, m_HighestCheckpoint = 2 }, 0);
             SaveLoad.SAVESETTINGS(new SettingsSaveData { m_CurrentSaveFile = 0 });
-            StartRun();
+            NewRun();
             Keys("wait 100", "Return", "wait 250", "Escape", "wait 5", "S", "Return", "wait 30");
             var slider = Ui<CheckpointSlider>("Checkpoint");
             Assert.Equal(1f, slider.GetHorizontalValue());

@@ -49,6 +49,20 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
+        private static bool s_Visible = true;
+
+        // With no screen to show it, each change is logged.
+        public static bool visible
+        {
+            get { return s_Visible; }
+            set
+            {
+                if (value != s_Visible)
+                {
+                    Debug.Log(value ? "Cursor shown" : "Cursor hidden");
+                }
+                s_Visible = value;
+            }
+        }
     }
 }

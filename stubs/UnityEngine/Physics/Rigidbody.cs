@@ -40,6 +40,7 @@ namespace UnityEngine
         public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
         public float mass { get; set; } = 1f;
+        public float drag { get; set; }
 
         public Vector3 position
         {
@@ -70,12 +71,12 @@ namespace UnityEngine
             velocity += force;
         }
 
-        // One fixed step of motion: gravity, velocity, frozen axes.
+        // One fixed step of motion: gravity, drag, velocity, frozen axes.
         internal void Integrate(float dt)
         {
             RigidbodyConstraints c = constraints;
             Vector3 free = new Vector3(Free(c, RigidbodyConstraints.FreezePositionX), Free(c, RigidbodyConstraints.FreezePositionY), Free(c, RigidbodyConstraints.FreezePositionZ));
-            Vector3 v = Vector3.Scale(velocity + (useGravity ? Physics.gravity * dt : Vector3.zero), free);
+            Vector3 v = Vector3.Scale(velocity + (useGravity ? Physics.gravity * dt : Vector3.zero), free) * Mathf.Clamp01(1f - drag * dt);
             Vector3 p = position, n = p + v * dt;
             velocity = v;
             if (n != p)

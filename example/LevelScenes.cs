@@ -68,24 +68,6 @@ public static partial class LevelScenes
         return Prefab(name, typeof(ParticleSystem), typeof(ParticleSystemRenderer));
     }
 
-    static T Ui<T>(Transform group, string name, UnityAction action = null) where T : BaseUIHover
-    {
-        var e = Make(name, group, typeof(T)).GetComponent<T>();
-        e.m_ID = group.childCount - 1;
-        e.transform.localPosition = new Vector3(0f, -40f * e.m_ID, 0f);
-        if (action != null)
-        {
-            e.m_InteractEvents.AddListener(action);
-        }
-        return e;
-    }
-
-    static void Volume(Transform group, string name, Action<Slider> changed)
-    {
-        var s = Ui<Slider>(group, name);
-        s.m_InteractEvents.AddListener(() => changed(s));
-    }
-
     static CheckpointData Cp(int id, string scene)
     {
         return new CheckpointData { m_ID = id, m_ScenesToLoad = new[] { scene } };
@@ -159,9 +141,9 @@ public static partial class LevelScenes
         Ui<CheckpointSlider>(load, "Checkpoint");
         Ui<Button>(load, "LoadBack", ig.OnReturnToMenu);
         var options = Make("OptionsMenu", panel).transform;
-        Volume(options, "SoundVolume", ig.OnSoundVolumeChanged);
-        Volume(options, "MusicVolume", ig.OnMusicVolumeChanged);
-        Volume(options, "MasterVolume", ig.OnMasterVolumeChanged);
+        Option<Slider>(options, "SoundVolume", ig.OnSoundVolumeChanged);
+        Option<Slider>(options, "MusicVolume", ig.OnMusicVolumeChanged);
+        Option<Slider>(options, "MasterVolume", ig.OnMasterVolumeChanged);
         Ui<Button>(options, "OptionsBack", ig.OnReturnToMenu);
         var screen = Make("CheckpointLoadScreen", gc.transform, typeof(Image)).transform;
         Set(gc.GetComponent<PlayerMenuController>(), "m_CheckpointImage", Make("CheckpointImage", screen, typeof(Image)).GetComponent<Image>());

@@ -23,28 +23,6 @@ public static class MenuScenes
         return g;
     }
 
-    // A UI element with the next ID of its group, placed below the previous one, with blank art.
-    static T Ui<T>(Transform group, string name, UnityAction action = null) where T : BaseUIHover
-    {
-        var b = Make(name, group, typeof(T)).GetComponent<T>();
-        b.m_ID = group.childCount - 1;
-        b.transform.localPosition = new Vector3(0f, -40f * b.m_ID, 0f);
-        b.GetComponent<Image>().sprite = new Sprite();
-        b.m_SelectedImage = new Sprite();
-        if (action != null)
-        {
-            b.m_InteractEvents.AddListener(action);
-        }
-        return b;
-    }
-
-    // A slider or checkbox whose events pass the element itself, as the scene's persistent calls do.
-    static void Option<T>(Transform group, string name, Action<T> changed) where T : BaseUIHover
-    {
-        var e = Ui<T>(group, name);
-        e.m_InteractEvents.AddListener(() => changed(e));
-    }
-
     static Transform Fader(Transform parent)
     {
         return Make("Fader", parent, typeof(ImageFader)).transform;

@@ -143,8 +143,19 @@ public static class Host
     {
         Start();
         string line;
-        while (!Application.QuitRequested && (line = Console.ReadLine()) != null && Run(line))
+        while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
         {
+            try
+            {
+                if (!Run(line))
+                {
+                    break;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("Unknown command: " + line);
+            }
         }
     }
 }

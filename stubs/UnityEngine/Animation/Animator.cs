@@ -81,14 +81,11 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { Get(name, AnimatorControllerParameterType.Bool).value = value ? 1f : 0f; }
         public void SetInteger(string name, int value) { Get(name, AnimatorControllerParameterType.Int).value = value; }
         public void SetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger).value = 1f; }
-        public void ResetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger).value = 0f; }
         public float GetFloat(string name) { Param p = Find(name); return p != null ? p.value : 0f; }
         public bool GetBool(string name) { return GetFloat(name) != 0f; }
         public int GetInteger(string name) { return (int)GetFloat(name); }
 
-        // Host side: declare a parameter, and attach an animation event 'time' seconds into the clip that 'parameter' plays.
-        public void AddParameter(string name, AnimatorControllerParameterType type) { Get(name, type); }
-
+        // Host side: attach an animation event 'time' seconds into the clip that 'parameter' plays.
         public void AddEvent(string parameter, string function, float time)
         {
             m_Events.Add(new Clip { parameter = parameter, function = function, time = time });

@@ -55,21 +55,11 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static Resolution[] resolutions { get { return (Resolution[])s_Modes.Clone(); } }
 
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
             fullScreen = fullscreen;
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
         }
     }
 

@@ -244,9 +244,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time => (float)(Engine.s_InFixed ? Engine.s_FixedTime : Engine.s_Time);
-        public static float fixedTime => (float)Engine.s_FixedTime;
-        public static float unscaledTime => (float)Engine.s_Unscaled;
-        public static float realtimeSinceStartup => (float)Engine.s_Unscaled;
         public static float deltaTime => Engine.s_InFixed ? fixedDeltaTime : unscaledDeltaTime * timeScale;
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -273,7 +270,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
         internal bool m_Done;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         int m_Frame;
@@ -283,7 +279,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Root = routine;
             m_Stack.Push(routine);
         }
 

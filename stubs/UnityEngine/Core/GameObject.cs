@@ -15,7 +15,6 @@ namespace UnityEngine
         internal Scene m_Scene;
         bool m_ActiveSelf = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             m_Name = name;
@@ -27,7 +26,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public Scene scene => m_Scene;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
@@ -140,7 +138,6 @@ namespace UnityEngine
                     ch.m_GameObject.Collect(r, true, includeInactive);
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
@@ -155,14 +152,12 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             T[] all = GetComponentsInParent<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             List<T> r = new List<T>();
@@ -170,19 +165,6 @@ namespace UnityEngine
                 if (includeInactive || t.m_GameObject.activeInHierarchy)
                     t.m_GameObject.Collect(r, false, true);
             return r.ToArray();
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool found = false;
-            foreach (Component c in m_Components.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed)
-                    found |= Engine.Call(mb, methodName, value == null ? Array.Empty<object>() : new[] { value });
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
         public static GameObject Find(string name)

@@ -42,9 +42,7 @@ namespace UnityEngine
             }
         }
 
-        public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
-        public static void SetScroll(Vector2 delta) { mouseScrollDelta = delta; }
     }
 
     public static class Cursor

@@ -22,12 +22,6 @@ namespace UnityEngine
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
         }
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         public float GetFloat(string name) { float v; return m_Floats.TryGetValue(name, out v) ? v : 0f; }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public Color GetColor(string name) { Color v; return m_Colors.TryGetValue(name, out v) ? v : default(Color); }

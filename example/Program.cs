@@ -152,7 +152,7 @@ public static class Host
                     break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
             {
                 Console.WriteLine("Unknown command: " + line);
             }

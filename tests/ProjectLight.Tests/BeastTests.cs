@@ -40,6 +40,12 @@ namespace ProjectLight.Tests
             ShadowBeast beast = Beast<ShadowBeast>();
             List<StateType> entered = Record(beast);
 
+            // It sees half its view angle to each side, not beyond.
+            VisualTargetDetector eyes = beast.GetComponent<VisualTargetDetector>();
+            Transform origin = eyes.RaycastOrigin;
+            Assert.True(eyes.IsPointVisible(origin.position + Quaternion.Euler(0f, 50f, 0f) * origin.forward * 4f));
+            Assert.False(eyes.IsPointVisible(origin.position + Quaternion.Euler(0f, 80f, 0f) * origin.forward * 4f));
+
             Keys("D 120", "wait 300");
 
             Assert.Equal(new[] { StateType.CHASING, StateType.ATTACKING }, entered.Where(s => s >= StateType.CHASING).Take(2));
@@ -65,6 +71,25 @@ namespace ProjectLight.Tests
             Assert.True((bat.transform.position - new Vector3(-20f, 0f, 38f)).magnitude < 1f);
             Assert.False(bat.IsInvoking("Bark"));
             Assert.True(bat.Alertness < 0.05f);
+        }
+
+        [Fact]
+        public void BatBeastStatesLetGoWhenLeftAndSearchWithoutAPoint()
+        {
+            LevelTests.Continue(1);
+            BatBeast bat = Beast<BatBeast>();
+
+            // The look target zeroed after looking ended leaves the beast as calm as it was.
+            bat.AggravateEntity(bat.transform.position + Vector3.left * 3f, 0.01f);
+            bat.EnterState(StateType.LOOKING);
+            bat.EnterState(StateType.IDLE);
+            Frames(30);
+            Assert.Empty(bat.GetAllAggressionPoints());
+            Assert.True(bat.Alertness < 0.02f);
+
+            // With no aggression point, the search goes where the beast last perceived something.
+            bat.EnterState(StateType.SEARCHING);
+            Assert.Equal(bat.GetMostRecentPerceivedPosition(), bat.NavAgent.destination);
         }
 
         [Fact]

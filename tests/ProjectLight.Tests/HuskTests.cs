@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Calsavia.ProjectLight.Enemy.Entities;
 using Calsavia.ProjectLight.Enemy.EntityState;
 using Calsavia.ProjectLight.Player;
+using Calsavia.ProjectLight.Puzzle;
 using Calsavia.ProjectLight.Tutorial;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,14 @@ namespace ProjectLight.Tests
             Keys("wait 150");
             Assert.Null(Host.Find("HuskTutorial"));
             Assert.Null(Host.Find("SelectTutorial"));
+
+            // With the first husk released, the other's link still runs from the player to it.
+            PlayerHuskController husks = player.GetComponent<PlayerHuskController>();
+            husks.ReleaseHusk(tutorial);
+            Keys("D 30", "wait 10");
+            Transform link = ((GameObject[])SceneKit.Get(husks, "m_SoulLinks"))[other.PossessedID].transform;
+            Vector3 attach = ((Transform)SceneKit.Get(husks, "m_AttachToTransform")).position;
+            Near((attach + other.SoulLinkPosition) / 2f, link.position, 0.3f);
         }
 
         [Fact]
@@ -95,6 +104,7 @@ namespace ProjectLight.Tests
             GameObject player = Continue(0, 1);
             PlayerSoulsController souls = player.GetComponent<PlayerSoulsController>();
             Husk first = Named("TutorialHusk"), second = Named("Husk");
+            SceneKit.Set(Host.Find("HuskRelease").GetComponent<HuskReleaseTrigger>(), "m_DisableOnEnter", true);
 
             Keys("W 120", "wait 30", "E", "wait 120");
             Assert.True(first.IsPossessed);
@@ -113,6 +123,17 @@ namespace ProjectLight.Tests
             Assert.False(first.IsPossessed);
             Assert.IsType<HuskRoamState>(first.CurrentState);
             Assert.Equal(1, souls.IdleSoulCount);
+
+            // Set to disable on enter, the trigger frees husks the first time only.
+            player.transform.position = first.transform.position - Vector3.forward * 2f;
+            player.transform.rotation = Quaternion.identity;
+            Keys("E", "wait 120");
+            Assert.True(first.IsPossessed);
+            player.transform.position = new Vector3(0f, 0f, 70f);
+            Frames(2);
+            player.transform.position = new Vector3(0f, 0f, 77f);
+            Frames(2);
+            Assert.True(first.IsPossessed);
         }
     }
 }

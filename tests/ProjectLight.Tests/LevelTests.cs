@@ -4,6 +4,7 @@ using System.Linq;
 using Calsavia.Audio;
 using Calsavia.ProjectLight;
 using Calsavia.ProjectLight.Checkpoints;
+using Calsavia.ProjectLight.Controller;
 using Calsavia.ProjectLight.Player;
 using Calsavia.ProjectLight.Serializable;
 using FMOD.Studio;
@@ -108,6 +109,18 @@ namespace ProjectLight.Tests
         }
 
         [Fact]
+        public void ACameraThatDoesNotFollowStaysAtItsStaticPosition()
+        {
+            Continue(1);
+            CameraController cam = Camera.main.GetComponent<CameraController>();
+            Transform area = Host.Find("CameraArea").transform;
+
+            cam.SetOffset(new Vector3(0f, 16f, -6f), false, true, area);
+            Keys("W 30", "wait 10");
+            Near(area.position + new Vector3(0f, 16f, -6f), cam.transform.position);
+        }
+
+        [Fact]
         public void FallingOffTheEdgeKillsAndReloadsAtTheLastCheckpoint()
         {
             GameObject player = Continue(2);
@@ -166,6 +179,27 @@ namespace ProjectLight.Tests
             player.transform.position = new Vector3(-10f, 25f, 0f);
             Frames(2);
             Assert.True(pc.IsDead);
+        }
+
+        [Fact]
+        public void RagdollPartsAreFoundInTheirOwnCharacter()
+        {
+            Rigidbody Character(string name, params string[] parts)
+            {
+                GameObject go = SceneKit.Make(name, null, typeof(Animator), typeof(Rigidbody), typeof(CapsuleCollider), typeof(RagdollController));
+                GameObject hips = SceneKit.Make("Hips", go.transform, typeof(Rigidbody), typeof(SphereCollider));
+                hips.layer = 9;
+                SceneKit.Set(go.GetComponent<RagdollController>(), "m_LayersToLookFor", (LayerMask)(1 << 9));
+                SceneKit.Set(go.GetComponent<RagdollController>(), "m_PartNames", parts);
+                return hips.GetComponent<Rigidbody>();
+            }
+            Rigidbody first = Character("First", "Hips"), second = Character("Second", "Tail", "Hips");
+            SceneKit.Finish();
+            Frames(1);
+
+            second.transform.parent.GetComponent<RagdollController>().TogglePart("Hips", true);
+            Assert.False(second.isKinematic);
+            Assert.True(first.isKinematic);
         }
 
         [Fact]

@@ -204,8 +204,10 @@ namespace ProjectLight.Tests
         public void ExitQuitsAndLinksOpen()
         {
             NewRun();
-            string log = Log("wait 100", "point Newsletter", "Mouse0", "wait 30", "point Feedback", "Mouse0", "wait 30");
-            Assert.Contains("Opened URL: https://newsletter.example/signup", log);
+            // The pointer leaves Newsletter while it is pressed: a later click elsewhere presses nothing.
+            string log = Log("wait 100", "point Newsletter", "Mouse0", "wait 5", "leave Newsletter", "wait 25", "Mouse0", "wait 30",
+                "point Feedback", "Mouse0", "wait 30");
+            Assert.Single(log.Split('\n'), l => l.Contains("Opened URL: https://newsletter.example/signup"));
             Assert.Contains("Opened URL: https://feedback.example/form", log);
 
             Keys("point Exit", "Mouse0", "wait 30");

@@ -116,6 +116,11 @@ namespace ProjectLight.Tests
 
             Keys("Q", "mouse 100 100", "Mouse1 30", "Mouse0", "wait 20");
             Assert.Equal(2, Sounds("event:/Player/Throw"));
+
+            // A mouse button still held when aiming starts again throws nothing.
+            Keys("wait 100", "hold Mouse0", "Q", "wait 20", "release Mouse0");
+            Assert.True(rocks.enabled);
+            Assert.Equal(2, Sounds("event:/Player/Throw"));
         }
     }
 }

@@ -47,6 +47,14 @@ namespace ProjectLight.Tests
             AudioManager.Instance.MasterVolume = 0.5f;
             Assert.Equal((0.25f, 0.4f), (Volume(moan), Volume(ambience)));
 
+            // Focus gained without a loss keeps the volumes; a loss mutes them until focus returns.
+            Engine.Broadcast(AudioManager.Instance.gameObject, "OnApplicationFocus", true);
+            Assert.Equal(0.25f, Volume(moan));
+            Engine.Broadcast(AudioManager.Instance.gameObject, "OnApplicationFocus", false);
+            Assert.Equal(0f, Volume(moan));
+            Engine.Broadcast(AudioManager.Instance.gameObject, "OnApplicationFocus", true);
+            Assert.Equal(0.25f, Volume(moan));
+
             Keys("W 30");
             Assert.Equal(0.25f, Volume(Sounds().Last(e => e.Path == "event:/Player/Footsteps/Walk")));
         }
@@ -61,6 +69,7 @@ namespace ProjectLight.Tests
 
             audio.StopSound(moan);
             audio.StopSound(moan);
+            audio.StopSound(audio.PlaySound("Player/Throw"));
             audio.PlayMusic("event:/Ambience/Level");
             Assert.False(moan.isValid());
             Assert.DoesNotContain(moan, Sounds());

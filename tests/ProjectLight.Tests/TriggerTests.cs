@@ -100,17 +100,25 @@ namespace ProjectLight.Tests
         }
 
         [Fact]
-        public void SimultaneousNeedsActivationsWithinTheDelta()
+        public void SimultaneousNeedsEveryTriggerActivatedWithinTheDelta()
         {
-            var t = Build(TriggerCombination.SIMULTANEOUS, false, 0, TriggerType.PRESS, TriggerType.PRESS);
+            var t = Build(TriggerCombination.SIMULTANEOUS, false, 0, TriggerType.HOLD, TriggerType.HOLD);
             SceneKit.Set(Object.FindObjectOfType<CustomEventTriggerListener>(), "m_MaxActivationTimeDelta", 0.1f);
             Frames(10);
             Step(t[0], true);
             Frames(30);
             Step(t[1], true);
             Assert.Empty(m_Heard);
-            Frames(2);
+
+            // Leaving both together is no activation.
             Step(t[0], false);
+            Step(t[1], false);
+            Assert.Empty(m_Heard);
+
+            Frames(30);
+            Step(t[0], true);
+            Frames(2);
+            Step(t[1], true);
             Assert.Equal(new[] { true }, m_Heard);
         }
 

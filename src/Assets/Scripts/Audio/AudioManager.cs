@@ -20,7 +20,7 @@ namespace Calsavia.Audio
         [SerializeField]
         private float m_MasterVolume = 1f;
 
-        private float m_OldMasterVolume;
+        private float m_OldMasterVolume = -1f;
 
         private bool m_IsApplicationInFocus = true;
 
@@ -179,8 +179,9 @@ namespace Calsavia.Audio
         {
             if (!m_SoundEvents.Remove(soundEvent_))
             {
-                FMOD.Studio.PLAYBACK_STATE state;
-                soundEvent_.getPlaybackState(out state);
+                FMOD.Studio.PLAYBACK_STATE state = FMOD.Studio.PLAYBACK_STATE.STOPPED;
+                if (soundEvent_ != null)
+                    soundEvent_.getPlaybackState(out state);
                 if (soundEvent_ == null || state == FMOD.Studio.PLAYBACK_STATE.STOPPING || state == FMOD.Studio.PLAYBACK_STATE.STOPPED)
                 {
                     Debug.LogWarning("this sound has already been stopped");
@@ -351,7 +352,8 @@ namespace Calsavia.Audio
             if (hasFocus_)
             {
                 m_IsApplicationInFocus = true;
-                MasterVolume = m_OldMasterVolume;
+                if (m_OldMasterVolume >= 0f)
+                    MasterVolume = m_OldMasterVolume;
                 m_OldMasterVolume = -1f;
             }
             else

@@ -161,7 +161,7 @@ namespace Calsavia.ProjectLight
         {
             if (!m_SmoothMovement)
             {
-                transform.position = target + m_Offset;
+                transform.position = m_FollowPlayer ? target + m_Offset : m_StaticPosition;
             }
             else
             {

@@ -41,7 +41,7 @@ namespace Calsavia.ProjectLight
 
         void OnTriggerEnter(Collider col)
         {
-            if (!Application.isPlaying)
+            if (!Application.isPlaying || !m_Parent)
                 return;
 
             if (m_Parent.GetActive())
@@ -55,7 +55,7 @@ namespace Calsavia.ProjectLight
 
         void OnTriggerExit(Collider col)
         {
-            if (!Application.isPlaying)
+            if (!Application.isPlaying || !m_Parent)
                 return;
             float sqrPlayerDistance = (m_Parent.GetPlayer().transform.position - m_Parent.transform.position).sqrMagnitude;
             float sqrDistTrigger = (transform.position - m_Parent.transform.position).sqrMagnitude;

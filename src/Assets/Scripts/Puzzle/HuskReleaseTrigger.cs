@@ -33,6 +33,7 @@ namespace Calsavia.ProjectLight.Puzzle
             {
                 if (m_ReleaseAll)
                 {
+                    m_Active = false;
                     ctrl.ReleaseAllHusks();
                     return;
                 }

@@ -303,14 +303,15 @@ namespace Calsavia.ProjectLight.Puzzle
         {
             if (other.CompareTag("Player"))
             {
-                if (CURRENT && CURRENT.m_ReleasePossessedHusks)
+                if (CURRENT && CURRENT != this && CURRENT.m_ReleasePossessedHusks)
                 {
-                    IEnumerable<Husk> possHusks = CURRENT.GetAllHusks().Where(x => x.IsPossessed);
+                    IEnumerable<Husk> possHusks = CURRENT.GetAllHusks().Where(x => x.IsPossessed).ToArray();
                     foreach(Husk h in possHusks)
                     {
                         h.transform.SetParent(transform);
                     }
                     m_Husks = m_Husks.Concat(possHusks).ToArray();
+                    CURRENT.m_Husks = CURRENT.m_Husks.Except(possHusks).ToArray();
                 }
 
                 if (CURRENT_MANAGER)

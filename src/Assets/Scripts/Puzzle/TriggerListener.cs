@@ -54,7 +54,8 @@ namespace Calsavia.ProjectLight.Puzzle
 
         public void SetActivated(bool active)
         {
-            m_ActivationTime = Time.time;
+            if (active != (m_Trigger.Type == TriggerType.HOLD_RELEASED || m_Trigger.Type == TriggerType.RELEASE))
+                m_ActivationTime = Time.time;
 
             switch (m_Trigger.Type)
             {
@@ -192,7 +193,7 @@ namespace Calsavia.ProjectLight.Puzzle
                     float min = m_Triggers.Min(x => x.ActivationTime);
                     float max = m_Triggers.Max(x => x.ActivationTime);
 
-                    shouldBe = max - min <= m_MaxActivationTimeDelta;
+                    shouldBe = stateBools.All(x => x) && max - min <= m_MaxActivationTimeDelta;
                     break;
                 case TriggerCombination.ALL:
                     shouldBe = stateBools.All(x => x);

@@ -66,7 +66,7 @@ namespace Calsavia.ProjectLight.Puzzle
 
         protected override void OnSetActive(bool active)
         {
-            if (IsActive && !active)
+            if (IsActive && !active && m_Ani.GetBool(m_ActiveName))
             {
                 float time = Mathf.Min(Time.time - m_StartOpenTime, m_MaxTime);
 

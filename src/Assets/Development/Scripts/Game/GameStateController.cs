@@ -266,7 +266,7 @@ namespace Calsavia.ProjectLight.Game
             float loadtime = 0f;
             while (m_Async.progress < 0.9f)
             {
-                loadtime += Time.unscaledDeltaTime;
+                loadtime += 0.1f;
                 yield return new WaitForSecondsRealtime(0.1f);
             }
 

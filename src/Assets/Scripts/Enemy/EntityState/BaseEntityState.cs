@@ -144,6 +144,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState
 
         private void StopHardWait(bool wasInterrupted)
         {
+            RemoveStopWaitListener(StopHardWait);
             ShouldUpdate = true;
         }
 

@@ -54,6 +54,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState
         {
             Parent.NavAgent.isStopped = false;
             Parent.RemoveOnEntityAggravatedListener(UpdateLookTarget);
+            Parent.RemoveOnPointAggressionZeroedListener(OnLookTargetAggressionZeroed);
             m_Aggression = 0;
         }
 

@@ -57,6 +57,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState
 
         protected override void OnStateExited(BaseEntityState next)
         {
+            m_IsMoving = false;
         }
 
         protected override void UpdateState()

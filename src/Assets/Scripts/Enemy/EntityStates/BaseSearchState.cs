@@ -34,6 +34,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState {
             if(p != null) m_PointsToSearch.Remove(p);
 
             int i = 0;
+            for(; i < m_PointsToSearch.Count && aggression < m_PointsToSearch[i].first; i++);
 
             m_PointsToSearch.Insert(i, new Pair<float, Vector3>(aggression, point));
         }

@@ -50,7 +50,7 @@ namespace Calsavia.ProjectLight.Controller
             {
                 for (int i = 0; i < m_PartNames.Length; i++)
                 {
-                    m_Parts.Add(new RagdollPart(m_PartNames[i], m_LayersToLookFor));
+                    m_Parts.Add(new RagdollPart(transform, m_PartNames[i], m_LayersToLookFor));
                 }
             }
         }
@@ -142,14 +142,20 @@ namespace Calsavia.ProjectLight.Controller
         private List<Rigidbody> m_Rigidbodies = new List<Rigidbody>();
         private List<Collider> m_Colliders = new List<Collider>();
 
-        public RagdollPart(string parentname, LayerMask layersToLookFor)
+        public RagdollPart(Transform root, string parentname, LayerMask layersToLookFor)
         {
-            Setup(m_ParentName = parentname, layersToLookFor);
+            Setup(root, m_ParentName = parentname, layersToLookFor);
         }
 
-        public void Setup(string parentname, LayerMask layersToLookFor)
+        public void Setup(Transform root, string parentname, LayerMask layersToLookFor)
         {
-            Collider[] tmpcolliders = GameObject.Find(parentname).GetComponentsInChildren<Collider>();
+            Transform parent = System.Array.Find(root.GetComponentsInChildren<Transform>(), x => x.name == parentname);
+            if (!parent)
+            {
+                Debug.LogWarning("Couldn't find ragdollpart with name: " + parentname);
+                return;
+            }
+            Collider[] tmpcolliders = parent.GetComponentsInChildren<Collider>();
             for (int i = 0; i < tmpcolliders.Length; i++)
             {
                 if (IsLayerInMask(tmpcolliders[i].gameObject.layer, layersToLookFor))

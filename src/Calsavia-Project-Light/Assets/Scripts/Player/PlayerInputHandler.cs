@@ -29,7 +29,7 @@ namespace Calsavia.ProjectLight.Player
 
         public bool WasThrowRockPressed()
         {
-            return m_Input.WasButtonPressed(Action.THROW_ROCK) || UnityEngine.Input.GetMouseButton(0);
+            return m_Input.WasButtonPressed(Action.THROW_ROCK) || UnityEngine.Input.GetMouseButtonDown(0);
         }
 
         public bool WasHuskPossessPressed()

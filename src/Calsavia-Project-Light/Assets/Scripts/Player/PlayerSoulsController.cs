@@ -61,6 +61,8 @@ namespace Calsavia.ProjectLight.Player
             }
         }
 
+        public int OffsetChain { get; set; }
+
         public SoulController Controller
         {
             get
@@ -263,10 +265,12 @@ namespace Calsavia.ProjectLight.Player
             SoulData data = m_SoulDatas[soulindex];
             if (!data.IsIdle)
                 yield break;
+            int chain = ++data.OffsetChain;
             data.Controller.SetTargetPos(transform, data.Offset + UnityEngine.Random.insideUnitSphere * offsetRadius, true);
             float time = UnityEngine.Random.Range(minTime, maxTime);
             yield return new WaitForSeconds(time);
-            StartCoroutine(RandomizeOffset(soulindex, offsetRadius, minTime, maxTime));
+            if (chain == data.OffsetChain)
+                StartCoroutine(RandomizeOffset(soulindex, offsetRadius, minTime, maxTime));
         }
 
         public void OccupySoul(int index, Transform newTrans, Vector3 newOffset)

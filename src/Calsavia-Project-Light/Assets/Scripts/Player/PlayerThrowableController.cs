@@ -229,7 +229,7 @@ namespace Calsavia.ProjectLight.Player
             for (int i = 0; i < m_TrajectoryStepCount; i++)
             {
                 m_RockTrajectory.SetPosition(i, lastposition);
-                lastposition += lastvelocity * timestep + 0.75f * Physics.gravity * timestep * timestep;
+                lastposition += lastvelocity * timestep + 0.5f * Physics.gravity * timestep * timestep;
                 lastvelocity += Physics.gravity * timestep;
                 if (Physics.Raycast(vector, (lastposition - vector).normalized * 1.5f, out hitinfo, 1.5f, m_WallMask | m_GroundMask, QueryTriggerInteraction.Ignore)
                     && !hitinfo.transform.CompareTag("Player"))

@@ -122,10 +122,11 @@ namespace Calsavia.ProjectLight.Player
 				{
 					for (int i = 0; i < m_SoulLinks.Length; i++)
 					{
-						if (m_SoulLinks[i].activeSelf && m_PossessedHusks.Count > i)
+						Husk linked = m_PossessedHusks.FirstOrDefault(x => x.PossessedID == i);
+						if (m_SoulLinks[i].activeSelf && linked)
 						{
 							Vector3 start = m_AttachToTransform.position;
-							Vector3 end = m_PossessedHusks[i].SoulLinkPosition;
+							Vector3 end = linked.SoulLinkPosition;
 							Vector3 direction = end - start;
 							Vector3 pos = (direction / 2) + start;
 							m_SoulLinks[i].transform.position = pos;
@@ -300,18 +301,21 @@ namespace Calsavia.ProjectLight.Player
 
 				for (int i = 0; i < m_PossessedHusks.Count; i++)
 				{
-					ParticleSystemRenderer rend = m_SoulLinks[i].GetComponent<ParticleSystemRenderer>();
+					ParticleSystemRenderer rend = m_SoulLinks[m_PossessedHusks[i].PossessedID].GetComponent<ParticleSystemRenderer>();
 					ChangeLinkMaterial(rend, m_PossessedHusks[i].CurrentOrder.Equals(Husk.HuskOrder.FOLLOW) ? m_Materials[2] : m_Materials[3], 1);
 				}
 
 				m_PossessedHusks.Add(husk);
 				m_CurrentHuskIndex = m_PossessedHusks.Count - 1;
 
-				ParticleSystemRenderer rendr = m_SoulLinks[m_CurrentHuskIndex].GetComponent<ParticleSystemRenderer>();
+				ParticleSystemRenderer rendr = m_SoulLinks[husk.PossessedID].GetComponent<ParticleSystemRenderer>();
 				ChangeLinkMaterial(rendr, m_Materials[0], 1);
 			}
 			else
+			{
 				Debug.LogError("Husk was lost during posses time!");
+				m_SoulController.FreeSoul(husk.PossessedID);
+			}
 
 			m_AdjustingPosition = false;
 		}
@@ -419,7 +423,7 @@ namespace Calsavia.ProjectLight.Player
 			foreach (GameObject obj in m_SwapEffects)
 				StartCoroutine(DisableGameobject(obj, Toolbox.Instance.m_BaseSceneObject ? Toolbox.Instance.m_BaseSceneObject.transform : null, time + 0.5f));
 
-			float[] linkVals = new float[m_PossessedHusks.Count];
+			float[] linkVals = new float[m_LinkRenderers.Length];
 			for (int i = 0; i < linkVals.Length; i++)
 				linkVals[i] = m_LinkRenderers[i].material.GetFloat("_Opacity");
 			StartCoroutine(DissolvePlayer(time, linkVals, true));
@@ -706,7 +710,7 @@ namespace Calsavia.ProjectLight.Player
 				if (dir.sqrMagnitude < minDist * minDist && dir.sqrMagnitude < currentDirection.sqrMagnitude)
 				{
 					float angle = Vector3.Angle(transform.forward, dir.normalized);
-					float tempAngle = Vector3.Angle(transform.forward, currentDirection.normalized);
+					float tempAngle = targetHusk ? Vector3.Angle(transform.forward, currentDirection.normalized) : 180f;
 
 					if (angle < minAngle && angle < tempAngle)
 					{
@@ -735,13 +739,13 @@ namespace Calsavia.ProjectLight.Player
 		{
 			//Back to unselected
 			if (m_SelectedHusk)
-				ChangeLinkMaterial(m_SoulLinks[m_CurrentHuskIndex].GetComponent<ParticleSystemRenderer>(), m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW) ? m_Materials[2] : m_Materials[3], 1);
+				ChangeLinkMaterial(m_SoulLinks[m_SelectedHusk.PossessedID].GetComponent<ParticleSystemRenderer>(), m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW) ? m_Materials[2] : m_Materials[3], 1);
 
 			m_CurrentHuskIndex = Range(m_CurrentHuskIndex + delta, m_PossessedHusks.Count);
 			m_SelectedHusk = m_PossessedHusks[m_CurrentHuskIndex];
 
 			//To Selected
-			ChangeLinkMaterial(m_SoulLinks[m_CurrentHuskIndex].GetComponent<ParticleSystemRenderer>(), m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW) ? m_Materials[0] : m_Materials[1], 1);
+			ChangeLinkMaterial(m_SoulLinks[m_SelectedHusk.PossessedID].GetComponent<ParticleSystemRenderer>(), m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW) ? m_Materials[0] : m_Materials[1], 1);
 		}
 
 		#endregion

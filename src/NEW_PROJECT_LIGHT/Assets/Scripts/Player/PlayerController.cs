@@ -1270,7 +1270,7 @@ namespace Calsavia.ProjectLight.Player
             {
                 if (m_CurrentSpeed > 0f)
                 {
-                    m_CurrentSpeed -= a * Time.deltaTime;
+                    m_CurrentSpeed = Mathf.Max(m_CurrentSpeed - a * Time.deltaTime, 0f);
                     desiredVelocity = m_LastInput * m_CurrentSpeed;
                 }
             }

@@ -45,7 +45,7 @@ namespace Calsavia.ProjectLight.Serializable
 
 			if(File.Exists(filePath))
 			{
-				Stream stream = File.Open(filePath, FileMode.Open);
+				using Stream stream = File.Open(filePath, FileMode.Open);
 				BinaryFormatter bin = new BinaryFormatter();
 				bin.Binder = new VersionDeserializationBinder();
 				
@@ -95,7 +95,7 @@ namespace Calsavia.ProjectLight.Serializable
 
 			if(File.Exists(M_CURRENTSETTINGSFILENAME))
 			{
-				Stream stream = File.Open(M_CURRENTSETTINGSFILENAME, FileMode.Open);
+				using Stream stream = File.Open(M_CURRENTSETTINGSFILENAME, FileMode.Open);
 				BinaryFormatter bin = new BinaryFormatter();
 				bin.Binder = new VersionDeserializationBinder();
 

@@ -133,10 +133,7 @@ namespace Calsavia.ProjectLight.UI
 		/// <param name="data">Data.</param>
 		public override void OnPointerExit(PointerEventData data)
 		{
-			if (m_Enabled && Singleton<Toolbox>.Instance.m_AllowMenuInput)
-			{
-				m_Hovered = false;
-			}
+			m_Hovered = false;
 		}
 
 		/// <summary>

@@ -38,6 +38,8 @@ namespace Calsavia.ProjectLight.UI
 
 				m_CurrentImage.color = m_DisabledColor;
 			}
+			else if (!m_Selected)
+				m_CurrentImage.color = m_BaseColor;
 		}
 
 		public override bool GetEnabled()

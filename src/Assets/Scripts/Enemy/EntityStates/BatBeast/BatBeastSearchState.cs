@@ -40,7 +40,14 @@ namespace Calsavia.ProjectLight.Enemy.EntityState {
 
         protected override void OnStateEntered(BaseEntityState previous) {
             Parent.AddOnEntityAggravatedListener(OnEntityAggravated);
-            Vector3 highestAggressionPoint = Parent.GetHighestAggressionPoint();
+            Vector3 highestAggressionPoint = Vector3.zero;
+            try {
+                highestAggressionPoint = Parent.GetHighestAggressionPoint();
+            }
+            catch(System.InvalidOperationException) {
+                highestAggressionPoint = Parent.GetMostRecentPerceivedPosition();
+            }
+
             Enqueue(Parent.GetAggressionForPoint(highestAggressionPoint), highestAggressionPoint);
             UpdateNavigationAndDetection();
         }

@@ -13,6 +13,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState {
         protected override void OnStateExited(BaseEntityState next) {
             base.OnStateExited(next);
             Parent.NavAgent.isStopped = false;
+            m_Stopped = false;
         }
 
         protected override void UpdateState() {

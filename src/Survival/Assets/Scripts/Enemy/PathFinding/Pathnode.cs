@@ -48,7 +48,7 @@ namespace Calsavia.ProjectLight.Enemy.PathFinding {
                 m_Parent = GetComponentInParent<PuzzleManager>();
             }
 
-            if (Application.isPlaying) {
+            if (Application.isPlaying || !m_Parent) {
                 return;
             }
 

@@ -134,6 +134,7 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.AnimatorControl
 			if (entity.CurrentStateType == EntityState.StateType.LOOKING)
 			{
 				m_Ani.SetBool(m_Look, false);
+				m_Beast.RemoveOnEntityAggravatedListener(UpdateLookAngle);
 			}
 		}
 	}

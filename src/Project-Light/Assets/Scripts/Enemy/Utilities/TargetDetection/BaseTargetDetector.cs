@@ -208,7 +208,7 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 
 			if (Physics.Raycast(raycastOrigin, targetVector, out hit, maxRange, layerMask, QueryTriggerInteraction.Ignore))
 			{
-				if (hit.transform == target)
+				if (hit.collider == target)
 				{
 					blocked = true;
 				}

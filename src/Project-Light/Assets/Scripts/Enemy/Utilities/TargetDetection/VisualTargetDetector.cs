@@ -38,7 +38,7 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 		public override bool IsPointVisible(Vector3 point, params string[] acceptableTags)
 		{
 			bool blocked = false;
-			bool isVisible = (point - transform.position).sqrMagnitude < MaxRange * MaxRange && Vector3.Angle(point - RaycastOrigin.position, RaycastOrigin.forward) < m_ViewAngle;
+			bool isVisible = (point - transform.position).sqrMagnitude < MaxRange * MaxRange && Vector3.Angle(point - RaycastOrigin.position, RaycastOrigin.forward) < m_ViewAngle / 2;
 
 			if (isVisible)
 			{

@@ -105,6 +105,12 @@ namespace ProjectLight.Tests
             PlayerSoulsController souls = player.GetComponent<PlayerSoulsController>();
             Husk first = Named("TutorialHusk"), second = Named("Husk");
             SceneKit.Set(Host.Find("HuskRelease").GetComponent<HuskReleaseTrigger>(), "m_DisableOnEnter", true);
+            void PressEBehind(Husk husk)
+            {
+                player.transform.position = husk.transform.position - Vector3.forward * 2f;
+                player.transform.rotation = Quaternion.identity;
+                Keys("E", "wait 120");
+            }
 
             Keys("W 120", "wait 30", "E", "wait 120");
             Assert.True(first.IsPossessed);
@@ -113,9 +119,7 @@ namespace ProjectLight.Tests
             GameObject soul = System.Array.Find(Object.FindObjectsOfType<SoulController>(), s => s.gameObject != podiumSoul).gameObject;
             Assert.True(Vector3.Distance(soul.transform.position, first.transform.position) < 2f);
 
-            player.transform.position = second.transform.position - Vector3.forward * 2f;
-            player.transform.rotation = Quaternion.identity;
-            Keys("E", "wait 120");
+            PressEBehind(second);
             Assert.False(second.IsPossessed);
 
             player.transform.position = new Vector3(0f, 0f, 77f);
@@ -125,9 +129,7 @@ namespace ProjectLight.Tests
             Assert.Equal(1, souls.IdleSoulCount);
 
             // Set to disable on enter, the trigger frees husks the first time only.
-            player.transform.position = first.transform.position - Vector3.forward * 2f;
-            player.transform.rotation = Quaternion.identity;
-            Keys("E", "wait 120");
+            PressEBehind(first);
             Assert.True(first.IsPossessed);
             player.transform.position = new Vector3(0f, 0f, 70f);
             Frames(2);

@@ -110,8 +110,7 @@ namespace Calsavia.ProjectLight.Enemy.Entities
             else
                 m_AggressionTargets.Add(origin, aggression);
 
-            float acceleratedAggression = aggression;
-            Alertness += acceleratedAggression;
+            Alertness += aggression;
 
             m_OnEntityAggravated.Invoke(this, origin, aggression);
         }

@@ -62,7 +62,7 @@ namespace Calsavia.ProjectLight.Enemy.EntityState
 
         protected override void UpdateState()
         {
-            if ((transform.position - (Vector3)m_CurrentNode).sqrMagnitude < Parent.NavAgent.stoppingDistance * Parent.NavAgent.stoppingDistance)
+            if ((transform.position - m_CurrentNode).sqrMagnitude < Parent.NavAgent.stoppingDistance * Parent.NavAgent.stoppingDistance)
             {
                 if (DisplayDebug)
                 {

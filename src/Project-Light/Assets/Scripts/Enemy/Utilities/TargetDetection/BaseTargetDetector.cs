@@ -196,7 +196,7 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 		protected bool PerformRaycast(Vector3 raycastOrigin, Collider target, float maxRange, int layerMask, params string[] alternativeAcceptableTags)
 		{
 			RaycastHit hit;
-			bool blocked = false;
+			bool hitTarget = false;
 
 			Vector3 targetVector = target.bounds.center - raycastOrigin;
 
@@ -210,23 +210,23 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 			{
 				if (hit.collider == target)
 				{
-					blocked = true;
+					hitTarget = true;
 				}
 				else
 				{
 					string tag = hit.transform.tag;
 					if (tag == target.tag)
 					{
-						blocked = true;
+						hitTarget = true;
 					}
 					else if (alternativeAcceptableTags.Any(x => hit.transform.CompareTag(x)))
 					{
-						blocked = true;
+						hitTarget = true;
 					}
 				}
 			}
 
-			return blocked;
+			return hitTarget;
 		}
 
 		protected bool PerformRaycast(Vector3 raycastOrigin, Vector3 target, float maxRange, params string[] acceptableTags)

@@ -151,17 +151,17 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 
         public override bool IsPointVisible(Vector3 point, params string[] acceptableTags)
         {
-            bool partiallyBlockedLeft = IsPointVisible(m_LeftEar, point, acceptableTags);
-            bool partiallyBlockedRight = IsPointVisible(m_RightEar, point, acceptableTags);
+            bool visibleLeft = IsPointVisible(m_LeftEar, point, acceptableTags);
+            bool visibleRight = IsPointVisible(m_RightEar, point, acceptableTags);
 
-            return partiallyBlockedLeft || partiallyBlockedRight;
+            return visibleLeft || visibleRight;
         }
         private bool IsPointVisible(Transform ear, Vector3 point, params string[] acceptableTags)
         {
             Vector3 delta = point - ear.position;
             delta.y = 0; //ignore height
-            bool isInRest = delta.sqrMagnitude < MaxRange * MaxRange;
-            return isInRest && PerformRaycast(ear.position, point, MaxRange, acceptableTags);
+            bool isInRange = delta.sqrMagnitude < MaxRange * MaxRange;
+            return isInRange && PerformRaycast(ear.position, point, MaxRange, acceptableTags);
         }
     }
 }

@@ -37,20 +37,20 @@ namespace Calsavia.ProjectLight.Enemy.Utilities.TargetDetection
 
 		public override bool IsPointVisible(Vector3 point, params string[] acceptableTags)
 		{
-			bool blocked = false;
+			bool unobstructed = false;
 			bool isVisible = (point - transform.position).sqrMagnitude < MaxRange * MaxRange && Vector3.Angle(point - RaycastOrigin.position, RaycastOrigin.forward) < m_ViewAngle / 2;
 
 			if (isVisible)
 			{
-				blocked = PerformRaycast(RaycastOrigin.position, point, MaxRange, -1, acceptableTags);
+				unobstructed = PerformRaycast(RaycastOrigin.position, point, MaxRange, -1, acceptableTags);
 			}
 
 			if (DisplayDebug)
 			{
-				Debug.DrawLine(transform.position, point, isVisible ? blocked ? Color.green : Color.cyan : Color.red, 1f);
+				Debug.DrawLine(transform.position, point, isVisible ? unobstructed ? Color.green : Color.cyan : Color.red, 1f);
 			}
 
-			return isVisible && blocked;
+			return isVisible && unobstructed;
 		}
 
 		protected override void OnUpdate()

@@ -112,9 +112,7 @@ namespace Calsavia.ProjectLight
 
         void OverrideUpdate()
         {
-            Vector3 target = m_OverridePosition;
-
-            MoveCamera(target);
+            MoveCamera(m_OverridePosition);
          
             SetCameraRotation(m_OverrideLookAt);
         }

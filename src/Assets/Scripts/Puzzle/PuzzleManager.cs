@@ -157,16 +157,16 @@ namespace Calsavia.ProjectLight.Puzzle
                         next.SetPrevious(previous);
                     }
 
-                    Pathnode[] newPathnodes = m_Pathnodes;
-                    m_Pathnodes = new Pathnode[newPathnodes.Length - 1];
+                    Pathnode[] oldPathnodes = m_Pathnodes;
+                    m_Pathnodes = new Pathnode[oldPathnodes.Length - 1];
                     for (int j = 0; j < i; j++)
                     {
-                        m_Pathnodes[j] = newPathnodes[j];
+                        m_Pathnodes[j] = oldPathnodes[j];
                         m_Pathnodes[j].name = "Pathnode " + (j + 1);
                     }
                     for (int j = i; j < m_Pathnodes.Length; j++)
                     {
-                        m_Pathnodes[j] = newPathnodes[j + 1];
+                        m_Pathnodes[j] = oldPathnodes[j + 1];
                         m_Pathnodes[j].name = "Pathnode " + (j + 1);
                     }
 

@@ -35,11 +35,8 @@ namespace Calsavia.ProjectLight.Player
 
         private void OnCollisionEnter(Collision col)
         {
-            bool shouldReturn =
-                col.gameObject.GetComponent<PlayerController>()
-                || col.gameObject.GetComponent<Entity>();
-
-            if(shouldReturn)
+            if(col.gameObject.GetComponent<PlayerController>()
+                || col.gameObject.GetComponent<Entity>())
                 return;
 
             EventManager.Instance.RockLandingSound(transform.position);

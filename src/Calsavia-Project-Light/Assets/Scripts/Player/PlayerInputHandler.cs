@@ -87,36 +87,36 @@ namespace Calsavia.ProjectLight.Player
 
         private int GetDirection()
         {
-            Vector3 forward = GetMovementVector();
+            Vector3 movement = GetMovementVector();
             Vector3 front = transform.forward;
             Vector3 right = transform.right;
-            float dot = Vector3.Angle(forward, front);
-            if (dot <= 45f)
+            float angle = Vector3.Angle(movement, front);
+            if (angle <= 45f)
             {
                 return 4;
             }
-            if (dot >= 135f)
+            if (angle >= 135f)
             {
                 return 2;
             }
-            return (Vector3.Angle(forward, right) < 90f) ? 1 : 3;
+            return (Vector3.Angle(movement, right) < 90f) ? 1 : 3;
         }
 
         private int GetLocalDirection()
         {
-            Vector3 forward = GetLocalMovementVector();
+            Vector3 movement = GetLocalMovementVector();
             Vector3 front = Vector3.forward;
             Vector3 right = Vector3.right;
-            float dot = Vector3.Angle(forward, front);
-            if (dot <= 45f)
+            float angle = Vector3.Angle(movement, front);
+            if (angle <= 45f)
             {
                 return 4;
             }
-            if (dot >= 135f)
+            if (angle >= 135f)
             {
                 return 2;
             }
-            return (Vector3.Angle(forward, right) < 90f) ? 1 : 3;
+            return (Vector3.Angle(movement, right) < 90f) ? 1 : 3;
         }
 
         public MovementState GetCurrentMovementState()

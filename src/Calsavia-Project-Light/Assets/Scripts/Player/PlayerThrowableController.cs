@@ -225,20 +225,20 @@ namespace Calsavia.ProjectLight.Player
             RaycastHit hitinfo;
             Vector3 lastposition = initialposition;
             Vector3 lastvelocity = initialvelocity;
-            Vector3 vector = initialposition;
+            Vector3 previousposition = initialposition;
             for (int i = 0; i < m_TrajectoryStepCount; i++)
             {
                 m_RockTrajectory.SetPosition(i, lastposition);
                 lastposition += lastvelocity * timestep + 0.5f * Physics.gravity * timestep * timestep;
                 lastvelocity += Physics.gravity * timestep;
-                if (Physics.Raycast(vector, (lastposition - vector).normalized * 1.5f, out hitinfo, 1.5f, m_WallMask | m_GroundMask, QueryTriggerInteraction.Ignore)
+                if (Physics.Raycast(previousposition, (lastposition - previousposition).normalized * 1.5f, out hitinfo, 1.5f, m_WallMask | m_GroundMask, QueryTriggerInteraction.Ignore)
                     && !hitinfo.transform.CompareTag("Player"))
                 {
                     m_RockTrajectory.positionCount = i + 1;
                     m_TargetEffectRotation = Quaternion.LookRotation(hitinfo.normal, Vector3.up);
                     return m_HitPosition = hitinfo.point + hitinfo.normal * 0.5f;
                 }
-                vector = lastposition;
+                previousposition = lastposition;
             }
             return m_HitPosition = m_RockTrajectory.GetPosition(m_RockTrajectory.positionCount - 1);
         }
@@ -256,12 +256,12 @@ namespace Calsavia.ProjectLight.Player
             }
             Vector3 forward = this.transform.forward;
             Vector3 right = this.transform.right;
-            float dot = Vector3.Angle(forward, vec);
-            if (dot <= 45f)
+            float angle = Vector3.Angle(forward, vec);
+            if (angle <= 45f)
             {
                 return 0f;
             }
-            if (dot >= 135f)
+            if (angle >= 135f)
             {
                 return 180f;
             }
@@ -276,12 +276,12 @@ namespace Calsavia.ProjectLight.Player
             }
             Vector3 forward = Vector3.forward;
             Vector3 right = Vector3.right;
-            float dot = Vector3.Angle(forward, vec);
-            if (dot <= 45f)
+            float angle = Vector3.Angle(forward, vec);
+            if (angle <= 45f)
             {
                 return 0f;
             }
-            if (dot >= 135f)
+            if (angle >= 135f)
             {
                 return 180f;
             }

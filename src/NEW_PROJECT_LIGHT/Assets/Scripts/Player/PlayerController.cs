@@ -415,11 +415,11 @@ namespace Calsavia.ProjectLight.Player
                     {
                         if (hit.transform)
                         {
-                            MovableBlockController tmp = hit.transform.GetComponent<MovableBlockController>();
-                            if(!tmp || (tmp && m_Input.IsInteractActive()))
+                            MovableBlockController movable = hit.transform.GetComponent<MovableBlockController>();
+                            if(!movable || (movable && m_Input.IsInteractActive()))
                             {
                                 // trigger strafe
-                                TriggerStrafe(hit.normal, hit.point, hit.transform.gameObject, tmp);
+                                TriggerStrafe(hit.normal, hit.point, hit.transform.gameObject, movable);
                                 break;
                             }
                         }
@@ -427,8 +427,7 @@ namespace Calsavia.ProjectLight.Player
                 }
             }
             
-            bool isStrafing = IsStrafing && !IsPushPull;
-            if (isStrafing)
+            if (IsStrafing && !IsPushPull)
             {
                 CheckIsTryingToStopStrafing(movementVector);
 
@@ -830,9 +829,9 @@ namespace Calsavia.ProjectLight.Player
             if (!m_LocalInputDirection)
             {
                 // Stop strafe
-                float a = Vector3.Angle(movementVector, -m_StrafeWallNormal);
+                float angle = Vector3.Angle(movementVector, -m_StrafeWallNormal);
                 if (movementVector != Vector3.zero
-                    && a >= m_TryStopStrafeInputAngle)
+                    && angle >= m_TryStopStrafeInputAngle)
                 {
                     TriggerStopStrafe();
                 }
@@ -1194,9 +1193,7 @@ namespace Calsavia.ProjectLight.Player
                 case State.CROUCHING:
                     break;
                 case State.PUSHPULL:
-                    float blockAcceleration = m_MovingBlock ? m_BlockAcceleration : m_BlockStopAcceleration;
-                    a = blockAcceleration;
-                    return blockAcceleration;
+                    return a = m_MovingBlock ? m_BlockAcceleration : m_BlockStopAcceleration;
                 case State.THROWING:
                     break;
                 case State.CARRYING:
@@ -1229,12 +1226,12 @@ namespace Calsavia.ProjectLight.Player
                 RaycastHit hit;
                 if (Physics.Raycast(pos, forward, out hit, dist, m_WallMask, QueryTriggerInteraction.Ignore) && hit.transform)
                 {
-                    MovableBlockController tmp = hit.transform.GetComponent<MovableBlockController>();
-                    if (tmp)
+                    MovableBlockController movable = hit.transform.GetComponent<MovableBlockController>();
+                    if (movable)
                     {
                         // Trigger new strafe
                         TriggerStopStrafe();
-                        TriggerStrafe(hit.normal, hit.point, hit.transform.gameObject, tmp);
+                        TriggerStrafe(hit.normal, hit.point, hit.transform.gameObject, movable);
                     }
                 }
             }

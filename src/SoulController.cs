@@ -73,10 +73,10 @@ public class SoulController : MonoBehaviour
     private void UpdateBaseLogical()
     {
         Vector3 dir = GetTargetDir();
-        float m = dir.magnitude;
-        dir *= 1 / m;
+        float distance = dir.magnitude;
+        dir *= 1 / distance;
 
-        Vector3 targetForce = ((dir * Mathf.Clamp01(m / m_MaxDistance) * m_Acceleration));
+        Vector3 targetForce = ((dir * Mathf.Clamp01(distance / m_MaxDistance) * m_Acceleration));
 
         if (HelperFunctions.IsValid(targetForce))
         {

@@ -42,8 +42,7 @@ namespace Calsavia.ProjectLight.Player
             // Spawn soul particle unless it's already taken...
             if (m_Active)
             {
-                GameObject spawned = Instantiate(m_SoulPrefab, transform.position + m_Data.Offset, Quaternion.identity);
-                m_Data.SoulInstance = spawned;
+                m_Data.SoulInstance = Instantiate(m_SoulPrefab, transform.position + m_Data.Offset, Quaternion.identity);
                 m_Data.SetController();
                 m_Data.Controller.SetTargetPos(transform, m_Data.Offset, true);
                 StartCoroutine(RandomizeOffset(0.44f, 0.46f));

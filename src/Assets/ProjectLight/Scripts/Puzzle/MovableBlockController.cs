@@ -37,13 +37,13 @@ namespace Calsavia.ProjectLight.Puzzle
             m_Anim = GetComponent<Animator>();
             m_EffectParent = transform.Find("EffectParent");
 
-            ParticleSystem[] __particles = GetComponentsInChildren<ParticleSystem>();
+            ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>();
 
-            foreach (ParticleSystem __particle in __particles)
+            foreach (ParticleSystem particle in particles)
             {
-                m_DustEffects.Add(__particle);
-                if(__particle.isPlaying)
-                    __particle.Stop();
+                m_DustEffects.Add(particle);
+                if(particle.isPlaying)
+                    particle.Stop();
             }
         }
 

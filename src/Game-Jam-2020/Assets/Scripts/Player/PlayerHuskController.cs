@@ -134,9 +134,9 @@ namespace Calsavia.ProjectLight.Player
 							m_SoulLinks[i].transform.rotation = Quaternion.LookRotation(direction);
 							m_SoulLinks[i].transform.Rotate(new Vector3(-90, 0, 0));
 
-							Vector3 _v = m_SoulLinks[i].transform.localScale;
-							_v.y = direction.magnitude / 10;
-							m_SoulLinks[i].transform.localScale = _v;
+							Vector3 scale = m_SoulLinks[i].transform.localScale;
+							scale.y = direction.magnitude / 10;
+							m_SoulLinks[i].transform.localScale = scale;
 						}
 					}
 				}
@@ -648,8 +648,8 @@ namespace Calsavia.ProjectLight.Player
 				float minAngle = m_TargetedHusk.IsPossessed ? m_MinHuskCommandAngle : m_MinHuskPossessAngle;
 
 				Vector3 dir = m_TargetedHusk.transform.position - transform.position;
-				float targetedHuskVisibility = Vector3.Angle(transform.forward, dir.normalized);
-				if (dir.sqrMagnitude < minDist * minDist && targetedHuskVisibility < minAngle)
+				float angle = Vector3.Angle(transform.forward, dir.normalized);
+				if (dir.sqrMagnitude < minDist * minDist && angle < minAngle)
 				{
 					if (Physics.Raycast(m_Collider.bounds.center, m_TargetedHusk.transform.position - m_Collider.bounds.center, out RaycastHit hit, minDist, m_WallMask | m_GroundMask, QueryTriggerInteraction.Ignore))
 					{
@@ -657,8 +657,8 @@ namespace Calsavia.ProjectLight.Player
 						{
 							if (m_TargetedHusk.IsPossessed)
 							{
-								bool b = m_TargetedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW);
-								StartCoroutine(OrderHusk(b ? Husk.HuskOrder.STAY : Husk.HuskOrder.FOLLOW, m_TargetedHusk));
+								bool following = m_TargetedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW);
+								StartCoroutine(OrderHusk(following ? Husk.HuskOrder.STAY : Husk.HuskOrder.FOLLOW, m_TargetedHusk));
 							}
 							else if (m_SoulController.HasSouls)
 								StartCoroutine(PossesHusk(m_TargetedPossessHusk = m_TargetedHusk));
@@ -682,8 +682,8 @@ namespace Calsavia.ProjectLight.Player
 		/// </summary>
 		private void SelectInteract()
 		{
-			bool b = m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW);
-			StartCoroutine(OrderHusk(b ? Husk.HuskOrder.STAY : Husk.HuskOrder.FOLLOW, m_SelectedHusk));
+			bool following = m_SelectedHusk.CurrentOrder.Equals(Husk.HuskOrder.FOLLOW);
+			StartCoroutine(OrderHusk(following ? Husk.HuskOrder.STAY : Husk.HuskOrder.FOLLOW, m_SelectedHusk));
 		}
 
 		/// <summary>

@@ -77,9 +77,9 @@ namespace Calsavia.ProjectLight.Menu
 
             SaveLoadButton[] buttons = FindObjectsOfType<SaveLoadButton>();
 
-            foreach (var data in buttons)
+            foreach (var button in buttons)
             {
-                data.SetActive(SaveLoad.SAVEEXISTS(data.GetID()));
+                button.SetActive(SaveLoad.SAVEEXISTS(button.GetID()));
             }
 
             DisableMenus();

@@ -195,8 +195,7 @@ namespace Calsavia.ProjectLight.Menu
 			{
 				if (m_PauseState == PauseMenuState.OPTIONS && newState == PauseMenuState.MAIN)
 				{
-					InGameFunctions func = FindObjectOfType<InGameFunctions>();
-					func.OnReturnFromOptions();
+					FindObjectOfType<InGameFunctions>().OnReturnFromOptions();
 				}
 
 				GetElementParent((int)m_PauseState).SetActive(false);

@@ -15,13 +15,13 @@ namespace Calsavia.ProjectLight.Serializable
 		private static string M_CURRENTGAMEFILEEXTENSION = ".LightGame";
 		private static string M_CURRENTSETTINGSFILENAME = "ProjectLight.LightConfig";
 
-		public static void SAVEGAME(GameSaveData data, int num)
+		public static void SAVEGAME(GameSaveData data, int slot)
 		{
-			SAVEGAME(data, num, M_CURRENTGAMEFILENAME + num.ToString() + M_CURRENTGAMEFILEEXTENSION);
+			SAVEGAME(data, slot, M_CURRENTGAMEFILENAME + slot.ToString() + M_CURRENTGAMEFILEEXTENSION);
 		}
 
 		// Save the game save file with the data in it
-		private static void SAVEGAME(GameSaveData data, int num, string filePath)
+		private static void SAVEGAME(GameSaveData data, int slot, string filePath)
 		{
 			Stream stream = File.Open(filePath, FileMode.Create);
 			BinaryFormatter bin = new BinaryFormatter();
@@ -30,16 +30,16 @@ namespace Calsavia.ProjectLight.Serializable
 			bin.Serialize(stream, data);
 			stream.Close();
 
-			Debug.Log("Saved data at slot: " + num);
+			Debug.Log("Saved data at slot: " + slot);
 		}
 
-		public static GameSaveData LOADGAME(int num)
+		public static GameSaveData LOADGAME(int slot)
 		{
-			return LOADGAME(M_CURRENTGAMEFILENAME + num.ToString() + M_CURRENTGAMEFILEEXTENSION, num);
+			return LOADGAME(M_CURRENTGAMEFILENAME + slot.ToString() + M_CURRENTGAMEFILEEXTENSION, slot);
 		}
 
 		// Load the game save data
-		private static GameSaveData LOADGAME(string filePath, int num)
+		private static GameSaveData LOADGAME(string filePath, int slot)
 		{
 			GameSaveData data = new GameSaveData();
 
@@ -52,7 +52,7 @@ namespace Calsavia.ProjectLight.Serializable
 				data = (GameSaveData) bin.Deserialize(stream);
 				stream.Close();
 
-				Debug.Log("Loaded data from slot: " + num);
+				Debug.Log("Loaded data from slot: " + slot);
 
 				return data;
 			}
@@ -60,15 +60,15 @@ namespace Calsavia.ProjectLight.Serializable
 			{
 				Debug.LogWarning("The game save file at path: " + filePath + " does not exist, creating a new one");
 				
-				SAVEGAME(data, num);
+				SAVEGAME(data, slot);
 			}
 
 			return data;
 		}
 
-		public static bool SAVEEXISTS(int num)
+		public static bool SAVEEXISTS(int slot)
 		{
-			return File.Exists(M_CURRENTGAMEFILENAME + num.ToString() + M_CURRENTGAMEFILEEXTENSION);
+			return File.Exists(M_CURRENTGAMEFILENAME + slot.ToString() + M_CURRENTGAMEFILEEXTENSION);
 		}
 
 		public static void SAVESETTINGS(SettingsSaveData data)

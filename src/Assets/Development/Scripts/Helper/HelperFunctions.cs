@@ -135,7 +135,7 @@ namespace Calsavia
 
             if (type == null)
             {
-                type = (T)obj_.AddComponent<T>();
+                type = obj_.AddComponent<T>();
             }
 
             return type;

@@ -69,8 +69,8 @@ namespace Calsavia.Input.Internal.XInput
         private int m_Frame = -1;
         private PadButton m_Buttons;
         private PadButton m_OldButtons;
-        private float[] m_Axes = new float[6];
-        private float[] m_OldAxes = new float[6];
+        private float[] m_Axes = new float[PHYSICAL_AXIS_COUNT];
+        private float[] m_OldAxes = new float[PHYSICAL_AXIS_COUNT];
 
         public override int MaxInstanceCount { get { return MAX_INSTANCE_COUNT; } }
 
